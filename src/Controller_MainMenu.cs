@@ -297,6 +297,7 @@ public class Controller_MainMenu : MonoBehaviour
         {
             PlayerPrefs.SetInt("StoreObj" + currentStoreObjNumber, 1);
             PlayerPrefs.SetInt("Coins", PlayerPrefs.GetInt("Coins") - storePrices[currentStoreObjNumber]);
+            coinsText.text = string.Empty + PlayerPrefs.GetInt("Coins") + "$";
         }
     }
     void LevelSelectBtnSetting()

@@ -44,6 +44,8 @@ public class GameManagerScript : MonoBehaviour
 
     void Start()
     {
+        // Won and lost panels leave timeScale at 0, and Next and Retry reload this scene.
+        Time.timeScale = 1;
         SetMusicAndSound();
 
         killedEnemies = 0;
@@ -65,7 +67,7 @@ public class GameManagerScript : MonoBehaviour
 
         // The selected archer index picks the same slot from both texture arrays, so both arrays
         // need at least that many entries.
-        currentStoreObjNumber = PlayerPrefs.GetInt("ArcherSelected");
+        currentStoreObjNumber = PlayerPrefs.GetInt("StoreObjSelected");
         // Main and emission maps get the same texture so the glow matches the skin. This changes
         // the shared material asset, not a per-instance copy.
         storeMaterial_1.SetTexture("_MainTex", storeTextures_1[currentStoreObjNumber]);
