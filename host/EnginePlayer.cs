@@ -36,6 +36,7 @@ public static class EnginePlayer
         Engine.scenes.Add(("MainMenu", MainMenu));
         Engine.scenes.Add(("GamePlay", GamePlay));
         SceneManager.LoadScene(0);
+        Engine.Frame();
     }
 
     static void MainMenu()

@@ -76,28 +76,18 @@ public class GameTests
         Assert.Contains("AudioListener on, AudioSource on", Menu());
     }
 
-    [Fact]
-    public void SoundToggleFlipsAndSavesSound()
+    [Theory]
+    [InlineData("Sound", "AudioListener on, AudioSource off", "soundOff", "soundOn")]
+    [InlineData("Music", "AudioListener off, AudioSource on", "MusicOff", "MusicOn")]
+    public void ToggleFlipsAndSavesTheSetting(string button, string audio, string off, string on)
     {
         Menu();
-        string screen = Do("tap Sound");
-        Assert.Equal(0, PlayerPrefs.GetInt("Sound"));
-        Assert.Contains("AudioListener on, AudioSource off", screen);
-        Assert.True(Shows(screen, "Sound [soundOff]"));
-        Assert.True(Shows(Do("tap Sound"), "Sound [soundOn]"));
-        Assert.Equal(1, PlayerPrefs.GetInt("Sound"));
-    }
-
-    [Fact]
-    public void MusicToggleFlipsAndSavesMusic()
-    {
-        Menu();
-        string screen = Do("tap Music");
-        Assert.Equal(0, PlayerPrefs.GetInt("Music"));
-        Assert.Contains("AudioListener off, AudioSource on", screen);
-        Assert.True(Shows(screen, "Music [MusicOff]"));
-        Assert.True(Shows(Do("tap Music"), "Music [MusicOn]"));
-        Assert.Equal(1, PlayerPrefs.GetInt("Music"));
+        string screen = Do("tap " + button);
+        Assert.Equal(0, PlayerPrefs.GetInt(button));
+        Assert.Contains(audio, screen);
+        Assert.True(Shows(screen, button + " [" + off + "]"));
+        Assert.True(Shows(Do("tap " + button), button + " [" + on + "]"));
+        Assert.Equal(1, PlayerPrefs.GetInt(button));
     }
 
     [Fact]

@@ -107,7 +107,6 @@ namespace UnityEngine
         internal static double time, fixedTime;
         internal static int frame;
         internal static string activeScene;
-        static bool inFrame;
         static (int index, AsyncOperation operation)? pending;
 
         public static void Reset()
@@ -131,7 +130,15 @@ namespace UnityEngine
 
         public static void Frame()
         {
-            inFrame = true;
+            if (pending is var (index, operation))
+            {
+                pending = null;
+                LoadNow(index);
+                if (operation != null)
+                {
+                    operation.isDone = true;
+                }
+            }
             frame++;
             double delta = step * Time.timeScale;
             time += delta;
@@ -158,32 +165,12 @@ namespace UnityEngine
                     routine.Step();
                 }
             }
-            inFrame = false;
-            if (pending is var (index, operation))
-            {
-                pending = null;
-                LoadNow(index);
-                if (operation != null)
-                {
-                    operation.isDone = true;
-                }
-            }
         }
 
         static List<MonoBehaviour> Live() => objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).Where(b => b.enabled).ToList();
 
-        // A load asked for during a frame, or an asynchronous one, happens when the frame ends.
-        internal static void Load(int index, AsyncOperation operation)
-        {
-            if (inFrame || operation != null)
-            {
-                pending = (index, operation);
-            }
-            else
-            {
-                LoadNow(index);
-            }
-        }
+        // As in the engine, a scene loads when the next frame begins.
+        internal static void Load(int index, AsyncOperation operation) => pending = (index, operation);
 
         static void LoadNow(int index)
         {
