@@ -152,7 +152,9 @@ public static class EnginePlayer
     static T[] Art<T>(string format, int count) where T : UnityEngine.Object, new() =>
         Enumerable.Range(0, count).Select(i => new T { name = string.Format(format, i) }).ToArray();
 
-    // wait S, tap NAME, kill, die: kill and die stand for the archer's and the enemies' scripts.
+    const string Usage = "lines: wait S, tap NAME, kill, die (kill and die in a level)";
+
+    // kill and die stand for the archer's and the enemies' scripts.
     public static void Do(string line)
     {
         string[] words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
@@ -183,13 +185,13 @@ public static class EnginePlayer
                     game.isDied = true;
                     break;
                 default:
-                    Console.WriteLine("lines: wait S, tap NAME, kill, die (kill and die in a level)");
+                    Console.WriteLine(Usage);
                     break;
             }
         }
         catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
         {
-            Console.WriteLine("lines: wait S, tap NAME, kill, die (kill and die in a level)");
+            Console.WriteLine(Usage);
         }
     }
 

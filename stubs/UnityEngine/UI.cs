@@ -1,6 +1,5 @@
 // Stand-in of the Unity engine's UI module: the members that src/ and the start call.
 using System;
-using UnityEngine;
 
 namespace UnityEngine.UI
 {
