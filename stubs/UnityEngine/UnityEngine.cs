@@ -109,11 +109,9 @@ namespace UnityEngine
         internal static string activeScene;
         static (int index, AsyncOperation operation)? pending;
 
+        // The scene loaded next clears the objects, coroutines and Invokes.
         public static void Reset()
         {
-            objects.Clear();
-            routines.Clear();
-            invokes.Clear();
             pending = null;
             time = fixedTime = 0;
             Time.timeScale = 1;
