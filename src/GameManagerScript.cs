@@ -52,7 +52,7 @@ public class GameManagerScript : MonoBehaviour
         currentLevelNumber = PlayerPrefs.GetInt("LevelNumber");
         // LevelNumber is 1-based, so level 1 maps to levels[0]; a stored 0 or a value above
         // levels.Length throws here.
-        GameObject mapObj = Instantiate(levels[currentLevelNumber - 1]) as GameObject;
+        GameObject mapObj = Instantiate(levels[currentLevelNumber - 1]);
 
         levelDesObj = mapObj.GetComponent<LevelDescription>();
         // The level prefab's own transform marks the spawn point, so the player takes its position
