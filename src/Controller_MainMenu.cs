@@ -187,8 +187,8 @@ public class Controller_MainMenu : MonoBehaviour
         {
             buyBtn.interactable = false;
         }
-        // storePrices, storeTextures_1 and storeTextures_2 must be at least as long as
-        // storeTextures_1, because the wrap in OnPreviewBtn uses that length.
+        // storePrices and storeTextures_2 must be at least as long as storeTextures_1,
+        // because the wrap in OnPreviewBtn uses that length.
         priceText.text = string.Empty + storePrices[currentStoreObjNumber];
         storeMaterial_1.SetTexture("_MainTex", storeTextures_1[currentStoreObjNumber]);
         storeMaterial_1.SetTexture("_EmissionMap", storeTextures_1[currentStoreObjNumber]);
@@ -222,9 +222,9 @@ public class Controller_MainMenu : MonoBehaviour
         StartCoroutine("LoadingText");
         StartCoroutine("StorePanelEnableDisable", false);
     }
-    public void OnPreviewBtn(int a)
+    public void OnPreviewBtn(int step)
     {
-        currentStoreObjNumber += a;
+        currentStoreObjNumber += step;
 
         // Wraps both ways. With 4 textures, moving forward from 3 gives 0 and moving back from 0
         // gives 3.
